@@ -5,7 +5,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Security.Cryptography;
 using Microsoft.VisualStudio.Shell.Interop;
-using VaWPFTheming;
 using DradaVia.SourceLinks;
 
 /// <summary>

@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel;
-using VaWPFTheming;
 using DradaVia.SourceLinks;
 
 [DisplayName("PluginInfo - Disposing"), Category("PluginInfoDisposing")]

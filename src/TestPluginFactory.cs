@@ -76,7 +76,7 @@ internal partial class TestPluginFactory : IPluginFactory, IDisposable
     /// can only be used to check how the host copes with a factory that fails to construct.
     /// </summary>
     internal TestPluginFactory() : this(_Name: "AppDomain Test", _Flags: default(PluginFlags), FailureMode: FaultFlags.ThrowInFactoryConstructor) { }
-    internal TestPluginFactory(string _Name, PluginFlags _Flags, FaultFlags FailureMode = FaultFlags.None)
+    internal TestPluginFactory(string _Name, PluginFlags _Flags = default(PluginFlags), FaultFlags FailureMode = FaultFlags.None)
     {
         this._Name = _Name;
         this.Flags = _Flags;
