@@ -217,7 +217,7 @@ internal class LinkOptionsLookup
             }
             catch (Exception e)
             {
-                SourceLinksHelper.LogException(e, true);
+                SourceLinksHelper.LogError($"Plugin path '{entry}' can't be loaded: {e.Message}");
             }
         }
         if (host.GetOption<bool>(Settings.IncludeDebugPlugins))

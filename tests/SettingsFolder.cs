@@ -71,7 +71,8 @@ internal sealed class SettingsFolder : IDisposable
     public static MarkerMatch[] Markers(StandInTextView view, int line = 0)
     {
         ActiveEditor.GetCurrent().LineInfoCache.FindMarkers(view.TextViewLines[line], false, out EditorContext context);
-        return context.Markers.ToArray();
+        // Rules load in the order of their file names, which are random ids here.
+        return context.Markers.OrderBy(marker => marker.MarkerStart).ToArray();
     }
 
     public void Dispose()
