@@ -16,7 +16,7 @@ using DradaVia.SourceLinks;
 internal class LinkOptionsLookup
 {
     private static IPluginFactory[] s_Factories = new IPluginFactory[0];
-    private static readonly List<LinkSettingsStore> s_FactoryStores = new List<LinkSettingsStore>();
+    private static readonly List<Tuple<IPluginFactory, LinkSettingsStore>> s_CreatedLinks = new List<Tuple<IPluginFactory, LinkSettingsStore>>();
     private static HwLinkOptions[] s_TableLinks = new HwLinkOptions[0];
 
     internal static LinkOptionsLookup Instance { get; private set; }
@@ -43,9 +43,11 @@ internal class LinkOptionsLookup
     /// </summary>
     internal static LinkOptionsLookup Load(SettingsHost host)
     {
-        // The rules of an earlier load go with their host, before ClearAll rebuilds the tables.
+        // Everything of an earlier load goes: its rules with their host, its plugins and factories.
         Instance = null;
         ClearAll();
+        PluginInstance.DisposeWhere();
+        DisposeFactories(s_Factories);
         host.Load();
         Instance = new LinkOptionsLookup(host);
         LoadPluginFactories(host);
@@ -86,25 +88,31 @@ internal class LinkOptionsLookup
             LinkSettings.PluginId => name.Id.ToString(),
             _ => null,
         });
-        s_FactoryStores.Add(store);
+        s_CreatedLinks.Add(Tuple.Create(factory, store));
         Rebuild();
         return new HwLinkOptions(store);
     }
 
     /// <summary>
-    /// Disposes the plugin instances and the registered factories, and drops the rules made for
-    /// them.
+    /// Disposes the factories registered with CreatePersistedLinkOptions and their plugin
+    /// instances, and drops the rules made for them; loaded factories stay.
     /// </summary>
     internal static void ClearAll()
     {
-        PluginInstance.DisposeWhere();
-        foreach (IPluginFactory factory in s_Factories)
-            PluginInstance.DisposeFactory(factory);
-        s_Factories = new IPluginFactory[0];
-        foreach (LinkSettingsStore store in s_FactoryStores)
-            Instance?.Host.Remove(store);
-        s_FactoryStores.Clear();
+        IPluginFactory[] factories = s_CreatedLinks.Select(link => link.Item1).ToArray();
+        foreach (Tuple<IPluginFactory, LinkSettingsStore> link in s_CreatedLinks)
+            Instance?.Host.Remove(link.Item2);
+        s_CreatedLinks.Clear();
+        PluginInstance.DisposeWhere(instance => factories.Contains(instance.Factory));
+        DisposeFactories(factories);
         Rebuild();
+    }
+
+    private static void DisposeFactories(IPluginFactory[] factories)
+    {
+        foreach (IPluginFactory factory in factories)
+            PluginInstance.DisposeFactory(factory);
+        s_Factories = s_Factories.Except(factories).ToArray();
     }
 
     internal static HwLinkOptions GetPersistedLinkOptions(Guid id)
@@ -156,7 +164,7 @@ internal class LinkOptionsLookup
             }
             catch (ArgumentException e)
             {
-                SourceLinksHelper.LogError($"Link rule '{links[i].Name}' has a bad pattern: {e.Message}");
+                SourceLinksHelper.LogError($"Link rule '{links[i].Name}' has a bad pattern '{pattern}': {e.Message}");
             }
         }
 

@@ -40,6 +40,7 @@ public class MarkerTests
         {
             folder.AddRule(s_Tracker);
             StandInTextView view = folder.Open("case:5 bug=7");
+            Assert.Single(SettingsFolder.Markers(view));
             var badFactory = new TestPluginFactory("Bad");
             HwLinkOptions bad = LinkOptionsLookup.CreatePersistedLinkOptions(badFactory);
             var noValueFactory = new TestPluginFactory("NoValue");
@@ -48,10 +49,10 @@ public class MarkerTests
             PluginTestSetup.ApplyTestCase("RegexWithoutValue", noValueFactory, noValue);
             LinkOptionsLookup.Rebuild();
 
-            Assert.Contains("Link rule 'Bad' has a bad pattern", folder.Log);
+            Assert.Contains("Link rule 'Bad' has a bad pattern '('", folder.Log);
             string text = view.TextViewLines[0].Extent.GetText();
-            Assert.Equal(new[] { "Tracker case:5 5", "NoValue case:5 ", "NoValue bug=7 " },
-                SettingsFolder.Markers(view).Select(m => $"{m.GetOptions().Name} {m.GetMarkerText(text)} {m.GetValueText(text)}"));
+            Assert.Equal(new[] { "Tracker case:5 case 5", "NoValue case:5 case ", "NoValue bug=7 bug " },
+                SettingsFolder.Markers(view).Select(m => $"{m.GetOptions().Name} {m.GetMarkerText(text)} {m.GetKeywordText(text)} {m.GetValueText(text)}"));
         }
     }
 

@@ -59,7 +59,7 @@ public class PluginRegistryTests
     }
 
     [Fact]
-    public void Load_TakesDebugPluginsFromThisAssembly()
+    public void Load_TakesDebugPluginsFromThisAssemblyAndClearAllKeepsThem()
     {
         using (var folder = new SettingsFolder((Settings.IncludeDebugPlugins, "true")))
         {
@@ -69,6 +69,13 @@ public class PluginRegistryTests
             Assert.DoesNotContain(LinkOptionsLookup.GetFactories(), factory => factory is TestPluginFactory);
             Assert.Contains("Plugin factory 'TestPluginFactory' could not be created.", folder.Log);
             Assert.Contains("Exception in factory Ctor", folder.Log);
+
+            var created = new TestPluginFactory("Created");
+            LinkOptionsLookup.CreatePersistedLinkOptions(created);
+            LinkOptionsLookup.ClearAll();
+            Assert.DoesNotContain(created, LinkOptionsLookup.GetFactories());
+            Assert.Contains(LinkOptionsLookup.GetFactories(), factory => factory is LinkOptionsLookup.SampleFactory);
+            Assert.DoesNotContain(LinkOptionsLookup.Instance.Links, link => link.Name == "Created");
         }
     }
 
