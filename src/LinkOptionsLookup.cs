@@ -184,7 +184,7 @@ internal class LinkOptionsLookup
         IPlugin plugin = link.Plugin;
         if (plugin == null)
         {
-            string keywords = string.Join("|", (link.Keywords ?? string.Empty).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries));
+            string keywords = string.Join("|", (link.Keywords ?? string.Empty).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Select(Regex.Escape));
             if (keywords.Length == 0)
                 return null;
             string value = link.ValueType == "Number" ? @"\d+" : @"\w+";

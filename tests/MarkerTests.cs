@@ -21,12 +21,12 @@ public class MarkerTests
         using (var folder = new SettingsFolder())
         {
             folder.AddRule(s_Tracker);
-            folder.AddRule((LinkSettings.Name, "Wiki"), (LinkSettings.Keywords, "wiki"), (LinkSettings.KeywordSfx, "/"));
-            StandInTextView view = folder.Open("first\nsee case:12, wiki/Home_page and bug:x");
+            folder.AddRule((LinkSettings.Name, "Wiki"), (LinkSettings.Keywords, "wiki;c++;v1.2"), (LinkSettings.KeywordSfx, "/"));
+            StandInTextView view = folder.Open("first\nsee case:12, wiki/Home_page and bug:x v1x2/6 c++/7");
 
             MarkerMatch[] markers = SettingsFolder.Markers(view, 1);
             string text = view.TextViewLines[1].Extent.GetText();
-            Assert.Equal(new[] { "case:12|case|12", "wiki/Home_page|wiki|Home_page" },
+            Assert.Equal(new[] { "case:12|case|12", "wiki/Home_page|wiki|Home_page", "c++/7|c++|7" },
                 markers.Select(m => $"{m.GetMarkerText(text)}|{m.GetKeywordText(text)}|{m.GetValueText(text)}"));
             var span = markers[1].GetSpan(view.TextSnapshot).Value;
             Assert.Equal((19, 14), (span.Start.Position, span.Length));
