@@ -98,8 +98,8 @@ internal class FlowDocumentText
   public static FormattedText ToFormattedText( FlowDocument doc )
   {
     IEnumerable<TextElement> allTextElements = FlowDocumentText.EnumerateTextElements( doc );
-    // Only Run, LineBreak and Span are supported; any other element makes the whole conversion
-    // return null.
+    // Only Run, LineBreak, Span and Paragraph are supported; any other element makes the whole
+    // conversion return null.
     if( allTextElements == null )
       return null;
 
@@ -112,7 +112,7 @@ internal class FlowDocumentText
         textBuilder.Append( ( (Run)element ).Text );
       else if( element is LineBreak )
         textBuilder.AppendLine();
-      else if( !( element is Span ) )
+      else if( !( element is Span || element is Paragraph ) )
         return null;
     }
 

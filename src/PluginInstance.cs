@@ -102,30 +102,35 @@ internal class PluginInstance : IDisposable
             return null;
         }
 
-        PluginInstance[] pluginInfoCopy = GetAllInstances();
-        foreach (PluginInstance pluginInfo in pluginInfoCopy)
+        // Lookup and creation run under the list's lock, so two threads can't both add an instance
+        // for the same Id.
+        lock (s_AllPluginInfoList)
         {
-            if (pluginInfo.Id == persistedLinkOptionsId)
+            PluginInstance[] pluginInfoCopy = GetAllInstances();
+            foreach (PluginInstance pluginInfo in pluginInfoCopy)
             {
-                if (pluginInfo.PluginName.Equals(name))
-                    return pluginInfo.Plugin;
+                if (pluginInfo.Id == persistedLinkOptionsId)
+                {
+                    if (pluginInfo.PluginName.Equals(name))
+                        return pluginInfo.Plugin;
 
-                 // Remove existing plugin info, will load new plugin below
-                pluginInfo.Dispose();
-                break;
+                     // Remove existing plugin info, will load new plugin below
+                    pluginInfo.Dispose();
+                    break;
+                }
             }
-        }
 
-        IPluginFactory pluginFactory = name.GetPluginFactory();
-        if (pluginFactory != null)
-            return new PluginInstance(pluginFactory, persistedLinkOptionsId).Plugin;
-        else
-        {
-            // Only the default name is compared by reference; for it, a missing factory is
-            // expected and is not logged.
-            if (!ReferenceEquals(name, PluginName.DefaultPluginName))
-                SourceLinksHelper.LogError($"{nameof(GetPlugin)}: Factory is null");
-            return null;
+            IPluginFactory pluginFactory = name.GetPluginFactory();
+            if (pluginFactory != null)
+                return new PluginInstance(pluginFactory, persistedLinkOptionsId).Plugin;
+            else
+            {
+                // Only the default name is compared by reference; for it, a missing factory is
+                // expected and is not logged.
+                if (!ReferenceEquals(name, PluginName.DefaultPluginName))
+                    SourceLinksHelper.LogError($"{nameof(GetPlugin)}: Factory is null");
+                return null;
+            }
         }
     }
     static internal bool DeletePlugin(Guid persistedLinkOptionsId)

@@ -111,7 +111,7 @@ internal partial class TestPluginFactory : IPluginFactory, IDisposable
     {
         // Matches a line starting with one non-colon character, ": " and a drive path such as "A:
         // C:\dir\file"; group 2 is shortened by ShortenPath with 3 as its count argument.
-        string pat = @"^([^:]: )(\b\w:\\b.+)";
+        string pat = @"^([^:]: )(\b\w:\\.+)";
         string res = Regex.Replace(ctxStr, pat, m => m.Groups[1].Value + SourceLinksHelper.ShortenPath(m.Groups[2].Value, 3), RegexOptions.Multiline);
         return res;
     }
