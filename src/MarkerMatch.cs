@@ -23,9 +23,9 @@ using System.Xml.XPath;
 internal class MarkerMatch
 {
     private readonly int _linkRegexIndex = -1;
-    private Tuple<int, int> _group1Bounds;
-    private Tuple<int, int> _group2Bounds;
-    private Tuple<int, int> _group3Bounds;
+    private Tuple<int, int> _markerBounds;
+    private Tuple<int, int> _keywordBounds;
+    private Tuple<int, int> _valueBounds;
     private MarkerContext _markerContext;
     private readonly EditorContext _editorContext;
     private EventArgs _eventArgs;
@@ -38,25 +38,25 @@ internal class MarkerMatch
         // Group bounds are (start, length) in line-text coordinates: the regex ran on a substring
         // beginning at matchStartIndex, so each index is shifted by it. Example: match.Index 3
         // with matchStartIndex 10 gives start 13.
-        _group1Bounds = Tuple.Create<int, int>(match.Index + matchStartIndex, match.Length);
+        _markerBounds = Tuple.Create<int, int>(match.Index + matchStartIndex, match.Length);
 
-        // The pair from GetMatchSpan holds the group numbers for keyword and value; a negative
+        // The pair from GetGroupNumbers holds the group numbers for keyword and value; a negative
         // number means that group is not used, and an unmatched group leaves its bounds null so
         // the text getters return empty.
-        var groups = GetMatchSpan();
+        var groups = GetGroupNumbers();
         if (groups != null)
         {
             if (groups.Item1 >= 0)
             {
                 var g = match.Groups[groups.Item1];
                 if (g != null && g.Success)
-                    _group2Bounds = Tuple.Create<int, int>(g.Index + matchStartIndex, g.Length);
+                    _keywordBounds = Tuple.Create<int, int>(g.Index + matchStartIndex, g.Length);
             }
             if (groups.Item2 >= 0)
             {
                 var g = match.Groups[groups.Item2];
                 if (g != null && g.Success)
-                    _group3Bounds = Tuple.Create<int, int>(g.Index + matchStartIndex, g.Length);
+                    _valueBounds = Tuple.Create<int, int>(g.Index + matchStartIndex, g.Length);
             }
         }
     }
@@ -358,7 +358,7 @@ internal class MarkerMatch
             return LinkOptionsLookup.Adornments[_linkRegexIndex];
         return null;
     }
-    public Tuple<int, int> GetMatchSpan()
+    public Tuple<int, int> GetGroupNumbers()
     {
         if (_linkRegexIndex < LinkOptionsLookup.Keywords.Length && _linkRegexIndex >= 0)
             return LinkOptionsLookup.Keywords[_linkRegexIndex];
@@ -375,23 +375,23 @@ internal class MarkerMatch
 
     public string GetMarkerText(string lineText)
     {
-        if (_group1Bounds == null || string.IsNullOrEmpty(lineText))
+        if (_markerBounds == null || string.IsNullOrEmpty(lineText))
             return string.Empty;
         // Substring throws when lineText is shorter than the stored bounds, so the text must be
         // the same line the match was made on.
-        return lineText.Substring(_group1Bounds.Item1, _group1Bounds.Item2);
+        return lineText.Substring(_markerBounds.Item1, _markerBounds.Item2);
     }
     public string GetKeywordText(string lineText)
     {
-        if (_group2Bounds == null || string.IsNullOrEmpty(lineText))
+        if (_keywordBounds == null || string.IsNullOrEmpty(lineText))
             return string.Empty;
-        return lineText.Substring(_group2Bounds.Item1, _group2Bounds.Item2);
+        return lineText.Substring(_keywordBounds.Item1, _keywordBounds.Item2);
     }
     public string GetValueText(string lineText)
     {
-        if (_group3Bounds == null || string.IsNullOrEmpty(lineText))
+        if (_valueBounds == null || string.IsNullOrEmpty(lineText))
             return string.Empty;
-        return lineText.Substring(_group3Bounds.Item1, _group3Bounds.Item2);
+        return lineText.Substring(_valueBounds.Item1, _valueBounds.Item2);
     }
 
     /// <summary>
@@ -425,23 +425,23 @@ internal class MarkerMatch
     /// <summary>
     /// A match is usable only with an in-range pattern index and recorded whole-match bounds.
     /// </summary>
-    public bool IsValid => _linkRegexIndex >= 0 && _linkRegexIndex < LinkOptionsLookup.LinkRegex.Length && _group1Bounds != null;
+    public bool IsValid => _linkRegexIndex >= 0 && _linkRegexIndex < LinkOptionsLookup.LinkRegex.Length && _markerBounds != null;
     public int MarkerStart
     {
         get
         {
-            if (_group1Bounds == null)
+            if (_markerBounds == null)
                 return -1;
-            return _group1Bounds.Item1;
+            return _markerBounds.Item1;
         }
     }
     public int MarkerLength
     {
         get
         {
-            if (_group1Bounds == null)
+            if (_markerBounds == null)
                 return 0;
-            return _group1Bounds.Item2;
+            return _markerBounds.Item2;
         }
     }
 
