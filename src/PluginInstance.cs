@@ -157,11 +157,11 @@ internal class PluginInstance : IDisposable
     /// The exception is thrown and caught here so the logged PluginException carries a stack trace
     /// and the plugin context.
     /// </summary>
-    static internal void LogPluginException(string message, Exception pluginEception, IPluginFactory pluginFactory, IPlugin plugin = null, Guid? persistedLinkOptionsId = null)
+    static internal void LogPluginException(string message, Exception pluginException, IPluginFactory pluginFactory, IPlugin plugin = null, Guid? persistedLinkOptionsId = null)
     {
         try
         {
-            throw new PluginException(message, pluginEception, pluginFactory, plugin, persistedLinkOptionsId);
+            throw new PluginException(message, pluginException, pluginFactory, plugin, persistedLinkOptionsId);
         }
         catch (PluginException vaPluginException)
         {
@@ -227,7 +227,7 @@ internal class PluginInstance : IDisposable
     }
 
     public HwLinkOptions LinkOptions => LinkOptionsLookup.GetPersistedLinkOptions(Id);
-    string Name => LinkOptions is {} linkOptions ? $"{linkOptions?.Name}, {linkOptions?.Id}" : "Invalid";
+    string Name => LinkOptions is {} linkOptions ? $"{linkOptions.Name}, {linkOptions.Id}" : "Invalid";
 
     public void Dispose()
     {
