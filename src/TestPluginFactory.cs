@@ -75,12 +75,12 @@ internal partial class TestPluginFactory : IPluginFactory, IDisposable
     /// The parameterless constructor always throws, because it passes ThrowInFactoryConstructor; it
     /// can only be used to check how the host copes with a factory that fails to construct.
     /// </summary>
-    internal TestPluginFactory() : this(_Name: "AppDomain Test", _Flags: default(PluginFlags), FailureMode: FaultFlags.ThrowInFactoryConstructor) { }
-    internal TestPluginFactory(string _Name, PluginFlags _Flags = default(PluginFlags), FaultFlags FailureMode = FaultFlags.None)
+    internal TestPluginFactory() : this(name: "AppDomain Test", flags: default(PluginFlags), failureMode: FaultFlags.ThrowInFactoryConstructor) { }
+    internal TestPluginFactory(string name, PluginFlags flags = default(PluginFlags), FaultFlags failureMode = FaultFlags.None)
     {
-        this._Name = _Name;
-        this.Flags = _Flags;
-        this._FailureMode = FailureMode;
+        this._Name = name;
+        this.Flags = flags;
+        this._FailureMode = failureMode;
         if (this._FailureMode.HasFlag(FaultFlags.ThrowInFactoryConstructor)) throw new Exception("Exception in factory Ctor");
 
     }

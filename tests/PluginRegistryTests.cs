@@ -41,7 +41,7 @@ public class PluginRegistryTests
         using (var folder = new SettingsFolder())
         {
             folder.Load();
-            LinkOptionsLookup.CreatePersistedLinkOptions(new TestPluginFactory("Faulty", FailureMode: TestPluginFactory.FaultFlags.ThrowInCreatePlugin));
+            LinkOptionsLookup.CreatePersistedLinkOptions(new TestPluginFactory("Faulty", failureMode: TestPluginFactory.FaultFlags.ThrowInCreatePlugin));
             Guid id = Guid.NewGuid();
 
             Assert.Null(PluginInstance.GetPlugin(id, PluginName.Create("Faulty")));
