@@ -120,11 +120,6 @@ internal class LinkOptionsLookup
         return Instance?.Links.FirstOrDefault(link => link.Id == id);
     }
 
-    internal static HwLinkOptions GetLink(Guid id)
-    {
-        return GetPersistedLinkOptions(id);
-    }
-
     internal HwLinkOptions GetLinkOptions(int index, bool logErrors)
     {
         HwLinkOptions[] links = s_TableLinks;

@@ -27,7 +27,7 @@ class LinkSettingsStore : SettingsStoreBase<LinkSettings>
 
 			// A link must always have an Id, because FilePath is derived from it.
 			if (!m_settings.ContainsKey(LinkSettings.Id))
-				m_settings[LinkSettings.Id] = HwLinkOptions._id.ToString();
+				m_settings[LinkSettings.Id] = HwLinkOptions.CreatePersistedLinkOptionsId().ToString();
 
 			// A store with no file on disk starts dirty so the first save writes it out.
 			SetDirty(SettingsFlags.Dirty, !File.Exists(this.FilePath));

@@ -30,7 +30,7 @@ internal partial class TestPluginFactory : IPluginFactory, IDisposable
 
     public IPlugin CreatePlugin(Guid linkId)
     {
-        HwLinkOptions link = LinkOptionsLookup.GetLink(linkId);
+        HwLinkOptions link = LinkOptionsLookup.GetPersistedLinkOptions(linkId);
         Log($"IPluginFactory.CreatePlugin called: Link='{link?.Name ?? "unknown"}'");
         // The plugin shares this factory's flags, handlers and fault mode, so changing FaultMode
         // after creation also affects plugins already created.

@@ -20,11 +20,6 @@ namespace DradaVia.SourceLinks
 
         internal LinkSettingsStore Store { get; private set; }
 
-        /// <summary>
-        /// Each read yields a new id, so that a store loaded without one gets a fresh Id.
-        /// </summary>
-        internal static Guid _id => CreatePersistedLinkOptionsId();
-
         internal static Guid CreatePersistedLinkOptionsId()
         {
             return Guid.NewGuid();
