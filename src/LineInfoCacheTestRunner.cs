@@ -10,22 +10,22 @@ internal class LineInfoCacheTestRunner : TestFramework.TestCase
 {
     public override void Execute()
     {
-        var g = ActiveEditor.GetCurrent();
-        if (g == null)
+        var editor = ActiveEditor.GetCurrent();
+        if (editor == null)
             return;
-        var cache = g.LineInfoCache;
+        var cache = editor.LineInfoCache;
         if (cache == null)
             return;
-        var vw = g.GetTextView();
-        if (vw == null)
+        var view = editor.GetTextView();
+        if (view == null)
             return;
         // Making the first character visible puts the top of the document into TextViewLines
         // before they are walked.
-        var s = new Microsoft.VisualStudio.Text.SnapshotSpan(vw.TextSnapshot, 0, 1);
-        vw.ViewScroller.EnsureSpanVisible(s);
+        var span = new Microsoft.VisualStudio.Text.SnapshotSpan(view.TextSnapshot, 0, 1);
+        view.ViewScroller.EnsureSpanVisible(span);
         int i = 0;
 
-        foreach(var tvl in vw.TextViewLines)
+        foreach(var tvl in view.TextViewLines)
         {
             EditorContext editorContext;
             if (cache.FindMarkers(tvl, false, out editorContext))
