@@ -8,10 +8,10 @@ internal class PluginTestSetup
   /// <summary>
   /// Unknown test type names leave the package and options unchanged.
   /// </summary>
-  internal static void ApplyTestCase( string TestType, TestPluginFactory Pkg, DradaVia.SourceLinks.HwLinkOptions Options )
+  internal static void ApplyTestCase( string TestType, TestPluginFactory Factory, DradaVia.SourceLinks.HwLinkOptions Options )
   {
     if( TestType == "BadXAML" )
-      Bad_XAML( Pkg );
+      Bad_XAML( Factory );
     else if( TestType == "BadRegex" )
       Bad_Regex( Options );
     else if( TestType == "RegexWithoutValue" )
@@ -19,10 +19,10 @@ internal class PluginTestSetup
   }
 
   static void Bad_XAML(
-    TestPluginFactory               Pkg
+    TestPluginFactory               Factory
   )
   {
-    string XAML =
+    string Markup =
       @"<H1>HEADER1</H1><BR/>"
       + @"<H2>HEADER2</H2><BR/>"
       + @"<H3>HEADER3</H3><BR/>"
@@ -39,10 +39,10 @@ internal class PluginTestSetup
       + @"<S>STRIKETHROUGH</S>"
       ;
 
-    string Tooltip = DradaVia.SourceLinks.PluginUtils.WrapMarkupInXAML( XAML );
+    string Tooltip = DradaVia.SourceLinks.PluginUtils.WrapMarkupInXAML( Markup );
     // Halving the wrapped string cuts the markup mid-element, so every tooltip request gets
     // unparsable XAML.
-    Pkg.TooltipHandler = ( MC ) => Tooltip.Substring( 0, Tooltip.Length / 2 );
+    Factory.TooltipHandler = ( MC ) => Tooltip.Substring( 0, Tooltip.Length / 2 );
   }
 
   static void Bad_Regex(
