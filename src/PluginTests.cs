@@ -11,7 +11,7 @@ class PluginInfoDisposingTest : TestFramework.TestCase
         // scope.
         using (TestPluginFactory.BeginSinkScope(WriteMessage))
         {
-            string defaultFactoryName = $"PluginInfo AST {{0}}";
+            string defaultFactoryName = "PluginInfo AST {0}";
 
             LogMessage($"Creating new AST plugin factories.");
             for (int i = 1; i <= 3; ++i)
@@ -59,7 +59,7 @@ class PluginNameTest : TestFramework.TestCase
     {
         using (TestPluginFactory.BeginSinkScope(WriteMessage))
         {
-            string defaultFactoryName = $"PluginName AST {{0}}";
+            string defaultFactoryName = "PluginName AST {0}";
 
             LogMessage($"Creating new AST plugin factory.");
             LinkOptionsLookup.CreatePersistedLinkOptions(new TestPluginFactory("PluginName AST"));
