@@ -40,8 +40,8 @@ class AsciiSettingsStoreTest : TestFramework.TestCase
 	{
 		// Builds characters 1 through 255; the loop is capped at 255 so the byte counter never
 		// wraps around.
-		char[] chars = new char[255];
-		for (byte i = 0; i < 255; i++)
+		char[] chars = new char[byte.MaxValue];
+		for (byte i = 0; i < byte.MaxValue; i++)
 			chars[i] = (char)(i + 1);
 		// The NUL character is left out of the test string.
 		string s = new string(chars);
