@@ -68,7 +68,7 @@ internal class MarkerMatch
 
     private static Func<string, string> CreateTokenResolver(MarkerContext markerContext)
     {
-        return new TokenResolver { markerContext = markerContext, fileParts = null, solutionParts = null, projectParts = null }.Resolve;
+        return new TokenResolver { markerContext = markerContext }.Resolve;
     }
 
     /// <summary>
